@@ -712,7 +712,7 @@ namespace MIBERA {
             // 
             this.databaseActivity59.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring60.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
-            connectionstring60.DatasourceType = 1;
+            connectionstring60.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring60.Name = "";
             this.databaseActivity59.ConnectionString = connectionstring60;
             this.databaseActivity59.DataSet = null;
@@ -742,7 +742,7 @@ namespace MIBERA {
             // 
             this.databaseActivity55.CommandText = "WFL_REQUISITIONS_RESET";
             connectionstring61.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
-            connectionstring61.DatasourceType = 1;
+            connectionstring61.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring61.Name = "";
             this.databaseActivity55.ConnectionString = connectionstring61;
             this.databaseActivity55.DataSet = null;
@@ -772,7 +772,7 @@ namespace MIBERA {
             // 
             this.databaseActivity45.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring62.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
-            connectionstring62.DatasourceType = 1;
+            connectionstring62.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring62.Name = "";
             this.databaseActivity45.ConnectionString = connectionstring62;
             this.databaseActivity45.DataSet = null;

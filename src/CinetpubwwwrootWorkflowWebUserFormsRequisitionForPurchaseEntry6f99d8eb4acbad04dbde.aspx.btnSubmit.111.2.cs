@@ -5,7 +5,6 @@ namespace MIBERA
     using MIBERA.Workflow.Activities;
     using System.Workflow.ComponentModel;
     using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.Runtime;
     using System.Workflow.Activities;
     using System.Workflow.Activities.Rules;

@@ -5,7 +5,6 @@ namespace MIBERA
     using System.ComponentModel;
     using System.Workflow.Activities;
     using System.Workflow.ComponentModel;
-    using System.Workflow.ComponentModel.Design;
     using System.Workflow.ComponentModel.Compiler;
     using System.Workflow.Runtime;
     using MIBERA.Workflow.Activities;
@@ -213,7 +212,7 @@ namespace MIBERA
 			this.terminateActivity22.Name = "terminateActivity22";
 			this.databaseActivity37.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring23.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring23.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring23.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring23.Name = "";
 			this.databaseActivity37.ConnectionString = connectionstring23;
 			this.databaseActivity37.DataSet = null;
@@ -240,7 +239,7 @@ namespace MIBERA
 			this.databaseActivity37.SourceTable = null;
 			this.databaseActivity36.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring24.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring24.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring24.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring24.Name = "";
 			this.databaseActivity36.ConnectionString = connectionstring24;
 			this.databaseActivity36.DataSet = null;
@@ -269,7 +268,7 @@ namespace MIBERA
 			this.initiatorActivity26.Name = "initiatorActivity26";
 			this.databaseActivity34.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring25.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring25.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring25.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring25.Name = "";
 			this.databaseActivity34.ConnectionString = connectionstring25;
 			this.databaseActivity34.DataSet = null;
@@ -296,7 +295,7 @@ namespace MIBERA
 			this.databaseActivity34.SourceTable = null;
 			this.databaseActivity33.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring26.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring26.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring26.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring26.Name = "";
 			this.databaseActivity33.ConnectionString = connectionstring26;
 			this.databaseActivity33.DataSet = null;
@@ -330,7 +329,7 @@ namespace MIBERA
 			this.rejectDocumentActivity51.Name = "rejectDocumentActivity51";
 			this.databaseActivity72.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring27.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring27.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring27.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring27.Name = "";
 			this.databaseActivity72.ConnectionString = connectionstring27;
 			this.databaseActivity72.DataSet = null;
@@ -377,7 +376,7 @@ namespace MIBERA
 			this.rejectDocumentActivity31.Name = "rejectDocumentActivity31";
 			this.databaseActivity85.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring28.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring28.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring28.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring28.Name = "";
 			this.databaseActivity85.ConnectionString = connectionstring28;
 			this.databaseActivity85.DataSet = null;
@@ -424,7 +423,7 @@ namespace MIBERA
 			this.rejectDocumentActivity49.Name = "rejectDocumentActivity49";
 			this.databaseActivity53.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring29.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring29.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring29.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring29.Name = "";
 			this.databaseActivity53.ConnectionString = connectionstring29;
 			this.databaseActivity53.DataSet = null;
@@ -470,7 +469,7 @@ namespace MIBERA
 			this.rejectDocumentActivity14.Name = "rejectDocumentActivity14";
 			this.databaseActivity83.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring30.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring30.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring30.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring30.Name = "";
 			this.databaseActivity83.ConnectionString = connectionstring30;
 			this.databaseActivity83.DataSet = null;
@@ -509,7 +508,7 @@ namespace MIBERA
 			this.initiatorActivity30.Name = "initiatorActivity30";
 			this.databaseActivity41.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring31.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring31.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring31.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring31.Name = "";
 			this.databaseActivity41.ConnectionString = connectionstring31;
 			this.databaseActivity41.DataSet = null;
@@ -536,7 +535,7 @@ namespace MIBERA
 			this.databaseActivity41.SourceTable = null;
 			this.databaseActivity40.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring32.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring32.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring32.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring32.Name = "";
 			this.databaseActivity40.ConnectionString = connectionstring32;
 			this.databaseActivity40.DataSet = null;
@@ -565,7 +564,7 @@ namespace MIBERA
 			this.initiatorActivity29.Name = "initiatorActivity29";
 			this.databaseActivity39.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring33.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring33.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring33.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring33.Name = "";
 			this.databaseActivity39.ConnectionString = connectionstring33;
 			this.databaseActivity39.DataSet = null;
@@ -592,7 +591,7 @@ namespace MIBERA
 			this.databaseActivity39.SourceTable = null;
 			this.databaseActivity38.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring34.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring34.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring34.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring34.Name = "";
 			this.databaseActivity38.ConnectionString = connectionstring34;
 			this.databaseActivity38.DataSet = null;
@@ -626,7 +625,7 @@ namespace MIBERA
 			this.rejectDocumentActivity47.Name = "rejectDocumentActivity47";
 			this.databaseActivity47.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring35.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring35.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring35.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring35.Name = "";
 			this.databaseActivity47.ConnectionString = connectionstring35;
 			this.databaseActivity47.DataSet = null;
@@ -673,7 +672,7 @@ namespace MIBERA
 			this.rejectDocumentActivity24.Name = "rejectDocumentActivity24";
 			this.databaseActivity93.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring36.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring36.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring36.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring36.Name = "";
 			this.databaseActivity93.ConnectionString = connectionstring36;
 			this.databaseActivity93.DataSet = null;
@@ -720,7 +719,7 @@ namespace MIBERA
 			this.rejectDocumentActivity10.Name = "rejectDocumentActivity10";
 			this.databaseActivity10.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring37.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring37.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring37.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring37.Name = "";
 			this.databaseActivity10.ConnectionString = connectionstring37;
 			this.databaseActivity10.DataSet = null;
@@ -764,7 +763,7 @@ namespace MIBERA
 			this.rejectDocumentActivity46.Name = "rejectDocumentActivity46";
 			this.databaseActivity35.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
 			connectionstring38.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
-			connectionstring38.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring38.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring38.Name = "";
 			this.databaseActivity35.ConnectionString = connectionstring38;
 			this.databaseActivity35.DataSet = null;
@@ -801,7 +800,7 @@ namespace MIBERA
 			this.approveDocumentActivity46.Name = "approveDocumentActivity46";
 			this.databaseActivity5.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring39.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring39.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring39.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring39.Name = "";
 			this.databaseActivity5.ConnectionString = connectionstring39;
 			this.databaseActivity5.DataSet = null;
@@ -828,7 +827,7 @@ namespace MIBERA
 			this.databaseActivity5.SourceTable = null;
 			this.databaseActivity4.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring40.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring40.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring40.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring40.Name = "";
 			this.databaseActivity4.ConnectionString = connectionstring40;
 			this.databaseActivity4.DataSet = null;
@@ -855,7 +854,7 @@ namespace MIBERA
 			this.databaseActivity4.SourceTable = null;
 			this.databaseActivity76.CommandText = "WFL_REQUISITIONS_UPDATE";
 			connectionstring41.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring41.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring41.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring41.Name = "";
 			this.databaseActivity76.ConnectionString = connectionstring41;
 			this.databaseActivity76.DataSet = null;
@@ -881,7 +880,7 @@ namespace MIBERA
 			this.databaseActivity76.SourceTable = null;
 			this.databaseActivity75.CommandText = "WFL_REQUISITIONS_RESET";
 			connectionstring42.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
-			connectionstring42.DatasourceType = MIBERA.Workflow.Data.DatabaseConnectionTypes.OleDb;
+			connectionstring42.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring42.Name = "";
 			this.databaseActivity75.ConnectionString = connectionstring42;
 			this.databaseActivity75.DataSet = null;

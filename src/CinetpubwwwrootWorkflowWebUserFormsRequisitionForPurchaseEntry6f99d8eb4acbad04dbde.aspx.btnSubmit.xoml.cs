@@ -10,7 +10,6 @@ namespace MIBERA
     using System.Workflow.Activities.Rules;
     using System.Workflow.ComponentModel;
     using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.Runtime;
 
     public partial class MyWorkflow : SquentialWF

@@ -200,7 +200,7 @@ namespace MIBERA
             this.eventDrivenActivity11.Name = "eventDrivenActivity11";
             this.databaseActivity11.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring.Name = "";
             this.databaseActivity11.ConnectionString = connectionstring;
             this.databaseActivity11.DataSet = null;
@@ -227,7 +227,7 @@ namespace MIBERA
             this.databaseActivity11.SourceTable = null;
             this.databaseActivity8.CommandText = "WFL_REQUISITIONS_RESET";
             connectionstring1.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring1.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity8.ConnectionString = connectionstring1;
             this.databaseActivity8.DataSet = null;
@@ -254,7 +254,7 @@ namespace MIBERA
             this.databaseActivity8.SourceTable = null;
             this.databaseActivity9.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring2.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring2.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity9.ConnectionString = connectionstring2;
             this.databaseActivity9.DataSet = null;
@@ -278,7 +278,7 @@ namespace MIBERA
             this.databaseActivity9.SourceTable = null;
             this.databaseActivity6.CommandText = "WFL_REQUISITIONS_RESET";
             connectionstring3.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring3.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity6.ConnectionString = connectionstring3;
             this.databaseActivity6.DataSet = null;
@@ -304,7 +304,7 @@ namespace MIBERA
             this.databaseActivity6.SourceTable = null;
             this.databaseActivity132.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring4.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring4.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity132.ConnectionString = connectionstring4;
             this.databaseActivity132.DataSet = null;
@@ -331,7 +331,7 @@ namespace MIBERA
             this.databaseActivity132.SourceTable = null;
             this.databaseActivity131.CommandText = "WFL_REQUISITIONS_RESET";
             connectionstring5.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring5.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity131.ConnectionString = connectionstring5;
             this.databaseActivity131.DataSet = null;
@@ -365,7 +365,7 @@ namespace MIBERA
             this.rejectDocumentActivity41.Name = "rejectDocumentActivity41";
             this.databaseActivity127.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring6.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring6.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity127.ConnectionString = connectionstring6;
             this.databaseActivity127.DataSet = null;
@@ -409,7 +409,7 @@ namespace MIBERA
             this.rejectDocumentActivity38.Name = "rejectDocumentActivity38";
             this.databaseActivity80.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring7.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring7.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity80.ConnectionString = connectionstring7;
             this.databaseActivity80.DataSet = null;
@@ -454,7 +454,7 @@ namespace MIBERA
             this.rejectDocumentActivity56.Invoked += new System.EventHandler<System.Workflow.Activities.ExternalDataEventArgs>(this.RejectDocument_Invoked);
             this.databaseActivity112.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring8.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring8.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity112.ConnectionString = connectionstring8;
             this.databaseActivity112.DataSet = null;
@@ -501,7 +501,7 @@ namespace MIBERA
             this.rejectDocumentActivity55.Name = "rejectDocumentActivity55";
             this.databaseActivity103.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring9.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring9.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity103.ConnectionString = connectionstring9;
             this.databaseActivity103.DataSet = null;
@@ -548,7 +548,7 @@ namespace MIBERA
             this.rejectDocumentActivity54.Name = "rejectDocumentActivity54";
             this.databaseActivity99.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring10.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring10.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring10.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring10.Name = "";
             this.databaseActivity99.ConnectionString = connectionstring10;
             this.databaseActivity99.DataSet = null;
@@ -595,7 +595,7 @@ namespace MIBERA
             this.rejectDocumentActivity34.Name = "rejectDocumentActivity34";
             this.databaseActivity118.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring11.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring11.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring11.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring11.Name = "";
             this.databaseActivity118.ConnectionString = connectionstring11;
             this.databaseActivity118.DataSet = null;
@@ -632,7 +632,7 @@ namespace MIBERA
             this.approveDocumentActivity34.Name = "approveDocumentActivity34";
             this.databaseActivity79.CommandText = "WFL_REQUISITIONS_UPDATE";
             connectionstring12.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring12.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity79.ConnectionString = connectionstring12;
             this.databaseActivity79.DataSet = null;
@@ -659,7 +659,7 @@ namespace MIBERA
             this.databaseActivity79.SourceTable = null;
             this.databaseActivity78.CommandText = "WFL_REQUISITIONS_RESET";
             connectionstring13.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
-            connectionstring13.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity78.ConnectionString = connectionstring13;
             this.databaseActivity78.DataSet = null;
@@ -693,7 +693,7 @@ namespace MIBERA
             this.rejectDocumentActivity53.Name = "rejectDocumentActivity53";
             this.databaseActivity96.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring14.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring14.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity96.ConnectionString = connectionstring14;
             this.databaseActivity96.DataSet = null;
@@ -740,7 +740,7 @@ namespace MIBERA
             this.rejectDocumentActivity52.Name = "rejectDocumentActivity52";
             this.databaseActivity92.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring15.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring15.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity92.ConnectionString = connectionstring15;
             this.databaseActivity92.DataSet = null;
@@ -787,7 +787,7 @@ namespace MIBERA
             this.rejectDocumentActivity50.Name = "rejectDocumentActivity50";
             this.databaseActivity60.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring16.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring16.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity60.ConnectionString = connectionstring16;
             this.databaseActivity60.DataSet = null;
@@ -834,7 +834,7 @@ namespace MIBERA
             this.rejectDocumentActivity25.Name = "rejectDocumentActivity25";
             this.databaseActivity51.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring17.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
-            connectionstring17.DatasourceType = MIBERA.Workflow.Data.DatasourceType.Oracle;
+            connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity51.ConnectionString = connectionstring17;
             this.databaseActivity51.DataSet = null;

@@ -1,13 +1,10 @@
 namespace MIBERA {
     using System.ComponentModel.Design;
     using System.Workflow.ComponentModel.Compiler;
-    using System.Workflow.ComponentModel.Serialization;
     using System.Workflow.ComponentModel;
-    using System.Workflow.ComponentModel.Design;
     using System.Workflow.Runtime;
     using System.Workflow.Activities;
     using System.Workflow.Activities.Rules;
-    using MIBERA.Workflow.CorrespondenceDocumentBase;
     using MIBERA.Workflow.Data;
     using MIBERA.Workflow.DocumentBase;
     using MIBERA.Workflow.Activities;
