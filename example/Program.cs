@@ -37,7 +37,7 @@ namespace MIBERA.Example
                 string outcome = null;
                 runtime.WorkflowIdled += (sender, e) => idled.Set();
                 runtime.WorkflowCompleted += (sender, e) => { outcome = "completed"; ended.Set(); };
-                runtime.WorkflowTerminated += (sender, e) => { outcome = "terminated: " + e.Exception; ended.Set(); };
+                runtime.WorkflowTerminated += (sender, e) => { outcome = "terminated: " + e.Exception.Message; ended.Set(); };
                 runtime.StartRuntime();
 
                 Guid id = Guid.NewGuid();
