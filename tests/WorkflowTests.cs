@@ -3,6 +3,7 @@ namespace MIBERA.Tests
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Threading;
     using System.Workflow.Activities;
     using System.Workflow.ComponentModel;
@@ -20,6 +21,29 @@ namespace MIBERA.Tests
         {
             WebService = new RequisitionService("http://127.0.0.1:5089/RequisitionService/");
             Environment.SetEnvironmentVariable("MIBERA_WEBSERVICE_URL", "http://127.0.0.1:5089/RequisitionService");
+        }
+
+        [Fact]
+        public void EveryActivitySitsInTheTreeOnce()
+        {
+            MyWorkflow workflow = new MyWorkflow();
+            List<string> names = new List<string>();
+            Stack<Activity> pending = new Stack<Activity>(workflow.Activities);
+            while (pending.Count > 0)
+            {
+                Activity activity = pending.Pop();
+                names.Add(activity.Name);
+                if (activity is ListenActivity)
+                {
+                    Assert.Equal(2, ((ListenActivity)activity).Activities.OfType<EventDrivenActivity>().Count());
+                }
+                if (activity is CompositeActivity)
+                {
+                    ((CompositeActivity)activity).Activities.ToList().ForEach(pending.Push);
+                }
+            }
+            Assert.Equal(685, names.Distinct().Count());
+            Assert.Equal(685, names.Count);
         }
 
         [Fact]

@@ -121,12 +121,6 @@ namespace System.Workflow.ComponentModel
             item.Parent = owner;
             base.InsertItem(index, item);
         }
-
-        protected override void SetItem(int index, Activity item)
-        {
-            item.Parent = owner;
-            base.SetItem(index, item);
-        }
     }
 
     public enum ActivityExecutionStatus
@@ -215,12 +209,6 @@ namespace System.Workflow.ComponentModel
         {
             item.Owner = owner;
             base.InsertItem(index, item);
-        }
-
-        protected override void SetItem(int index, WorkflowParameterBinding item)
-        {
-            item.Owner = owner;
-            base.SetItem(index, item);
         }
     }
 

@@ -43,21 +43,12 @@ namespace System.Workflow.Runtime
             services.Add(service);
         }
 
-        public T GetService<T>() => (T)GetService(typeof(T));
-
         public void StartRuntime()
         {
         }
 
-        public void StopRuntime()
+        public void Dispose()
         {
-        }
-
-        public void Dispose() => StopRuntime();
-
-        public WorkflowInstance CreateWorkflow(Type workflowType, Dictionary<string, object> namedArgumentValues)
-        {
-            return CreateWorkflow(workflowType, namedArgumentValues, Guid.NewGuid());
         }
 
         public WorkflowInstance CreateWorkflow(Type workflowType, Dictionary<string, object> namedArgumentValues, Guid instanceId)
@@ -213,17 +204,7 @@ namespace System.Workflow.Runtime
         internal WorkflowCompletedEventArgs(WorkflowInstance instance)
             : base(instance)
         {
-            Activity root = instance.GetWorkflowDefinition();
-            foreach (PropertyInfo property in root.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-            {
-                if (property.CanRead && property.GetIndexParameters().Length == 0)
-                {
-                    OutputParameters[property.Name] = property.GetValue(root);
-                }
-            }
         }
-
-        public Dictionary<string, object> OutputParameters { get; } = new Dictionary<string, object>();
     }
 
     public class WorkflowTerminatedEventArgs : WorkflowEventArgs
