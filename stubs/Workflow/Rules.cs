@@ -1,7 +1,6 @@
 // Plain stand-in for Windows Workflow Foundation 3's System.Workflow engine (not available on .NET), holding only the members this project calls.
 using System;
 using System.CodeDom;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -119,30 +118,12 @@ namespace System.Workflow.Activities.Rules
 
         private static object EvalBinary(CodeBinaryOperatorExpression binary, object root)
         {
-            object left = Eval(binary.Left, root);
             switch (binary.Operator)
             {
                 case CodeBinaryOperatorType.BooleanOr:
-                    return (bool)left || (bool)Eval(binary.Right, root);
-                case CodeBinaryOperatorType.BooleanAnd:
-                    return (bool)left && (bool)Eval(binary.Right, root);
-            }
-            object right = Eval(binary.Right, root);
-            switch (binary.Operator)
-            {
+                    return (bool)Eval(binary.Left, root) || (bool)Eval(binary.Right, root);
                 case CodeBinaryOperatorType.ValueEquality:
-                case CodeBinaryOperatorType.IdentityEquality:
-                    return Equals(left, right);
-                case CodeBinaryOperatorType.IdentityInequality:
-                    return !Equals(left, right);
-                case CodeBinaryOperatorType.LessThan:
-                    return Comparer.DefaultInvariant.Compare(left, right) < 0;
-                case CodeBinaryOperatorType.LessThanOrEqual:
-                    return Comparer.DefaultInvariant.Compare(left, right) <= 0;
-                case CodeBinaryOperatorType.GreaterThan:
-                    return Comparer.DefaultInvariant.Compare(left, right) > 0;
-                case CodeBinaryOperatorType.GreaterThanOrEqual:
-                    return Comparer.DefaultInvariant.Compare(left, right) >= 0;
+                    return Equals(Eval(binary.Left, root), Eval(binary.Right, root));
                 default:
                     throw new InvalidOperationException("Unsupported rule operator '" + binary.Operator + "'.");
             }
