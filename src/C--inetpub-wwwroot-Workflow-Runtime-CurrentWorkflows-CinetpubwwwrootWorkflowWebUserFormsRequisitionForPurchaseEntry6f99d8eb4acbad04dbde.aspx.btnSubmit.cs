@@ -711,7 +711,7 @@ namespace MIBERA {
             // databaseActivity59
             // 
             this.databaseActivity59.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring60.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring60.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
             connectionstring60.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring60.Name = "";
             this.databaseActivity59.ConnectionString = connectionstring60;
@@ -741,7 +741,7 @@ namespace MIBERA {
             // databaseActivity55
             // 
             this.databaseActivity55.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring61.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring61.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
             connectionstring61.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring61.Name = "";
             this.databaseActivity55.ConnectionString = connectionstring61;
@@ -771,7 +771,7 @@ namespace MIBERA {
             // databaseActivity45
             // 
             this.databaseActivity45.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring62.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring62.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
             connectionstring62.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring62.Name = "";
             this.databaseActivity45.ConnectionString = connectionstring62;

@@ -211,7 +211,7 @@ namespace MIBERA
 			this.approveDocumentActivity25.Name = "approveDocumentActivity25";
 			this.terminateActivity22.Name = "terminateActivity22";
 			this.databaseActivity37.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring23.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring23.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring23.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring23.Name = "";
 			this.databaseActivity37.ConnectionString = connectionstring23;
@@ -238,7 +238,7 @@ namespace MIBERA
 			this.databaseActivity37.RowsAffected = 0;
 			this.databaseActivity37.SourceTable = null;
 			this.databaseActivity36.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring24.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring24.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring24.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring24.Name = "";
 			this.databaseActivity36.ConnectionString = connectionstring24;
@@ -267,7 +267,7 @@ namespace MIBERA
 			this.terminateActivity20.Name = "terminateActivity20";
 			this.initiatorActivity26.Name = "initiatorActivity26";
 			this.databaseActivity34.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring25.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring25.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring25.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring25.Name = "";
 			this.databaseActivity34.ConnectionString = connectionstring25;
@@ -294,7 +294,7 @@ namespace MIBERA
 			this.databaseActivity34.RowsAffected = 0;
 			this.databaseActivity34.SourceTable = null;
 			this.databaseActivity33.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring26.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring26.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring26.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring26.Name = "";
 			this.databaseActivity33.ConnectionString = connectionstring26;
@@ -328,7 +328,7 @@ namespace MIBERA
 			this.rejectDocumentActivity51.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity51.Name = "rejectDocumentActivity51";
 			this.databaseActivity72.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring27.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring27.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring27.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring27.Name = "";
 			this.databaseActivity72.ConnectionString = connectionstring27;
@@ -375,7 +375,7 @@ namespace MIBERA
 			this.rejectDocumentActivity31.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity31.Name = "rejectDocumentActivity31";
 			this.databaseActivity85.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring28.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring28.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring28.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring28.Name = "";
 			this.databaseActivity85.ConnectionString = connectionstring28;
@@ -422,7 +422,7 @@ namespace MIBERA
 			this.rejectDocumentActivity49.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity49.Name = "rejectDocumentActivity49";
 			this.databaseActivity53.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring29.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring29.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring29.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring29.Name = "";
 			this.databaseActivity53.ConnectionString = connectionstring29;
@@ -468,7 +468,7 @@ namespace MIBERA
 			this.rejectDocumentActivity14.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity14.Name = "rejectDocumentActivity14";
 			this.databaseActivity83.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring30.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring30.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring30.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring30.Name = "";
 			this.databaseActivity83.ConnectionString = connectionstring30;
@@ -507,7 +507,7 @@ namespace MIBERA
 			this.terminateActivity24.Name = "terminateActivity24";
 			this.initiatorActivity30.Name = "initiatorActivity30";
 			this.databaseActivity41.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring31.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring31.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring31.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring31.Name = "";
 			this.databaseActivity41.ConnectionString = connectionstring31;
@@ -534,7 +534,7 @@ namespace MIBERA
 			this.databaseActivity41.RowsAffected = 0;
 			this.databaseActivity41.SourceTable = null;
 			this.databaseActivity40.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring32.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring32.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring32.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring32.Name = "";
 			this.databaseActivity40.ConnectionString = connectionstring32;
@@ -563,7 +563,7 @@ namespace MIBERA
 			this.terminateActivity23.Name = "terminateActivity23";
 			this.initiatorActivity29.Name = "initiatorActivity29";
 			this.databaseActivity39.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring33.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring33.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring33.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring33.Name = "";
 			this.databaseActivity39.ConnectionString = connectionstring33;
@@ -590,7 +590,7 @@ namespace MIBERA
 			this.databaseActivity39.RowsAffected = 0;
 			this.databaseActivity39.SourceTable = null;
 			this.databaseActivity38.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring34.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring34.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring34.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring34.Name = "";
 			this.databaseActivity38.ConnectionString = connectionstring34;
@@ -624,7 +624,7 @@ namespace MIBERA
 			this.rejectDocumentActivity47.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity47.Name = "rejectDocumentActivity47";
 			this.databaseActivity47.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring35.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring35.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring35.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring35.Name = "";
 			this.databaseActivity47.ConnectionString = connectionstring35;
@@ -671,7 +671,7 @@ namespace MIBERA
 			this.rejectDocumentActivity24.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity24.Name = "rejectDocumentActivity24";
 			this.databaseActivity93.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring36.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring36.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring36.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring36.Name = "";
 			this.databaseActivity93.ConnectionString = connectionstring36;
@@ -718,7 +718,7 @@ namespace MIBERA
 			this.rejectDocumentActivity10.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity10.Name = "rejectDocumentActivity10";
 			this.databaseActivity10.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring37.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring37.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring37.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring37.Name = "";
 			this.databaseActivity10.ConnectionString = connectionstring37;
@@ -762,7 +762,7 @@ namespace MIBERA
 			this.rejectDocumentActivity46.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.rejectDocumentActivity46.Name = "rejectDocumentActivity46";
 			this.databaseActivity35.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-			connectionstring38.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=YOUR_PASSWORD";
+			connectionstring38.ConnectionStringText = "DATA SOURCE=erpdb.example;PERSIST SECURITY INFO=True";
 			connectionstring38.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring38.Name = "";
 			this.databaseActivity35.ConnectionString = connectionstring38;
@@ -799,7 +799,7 @@ namespace MIBERA
 			this.approveDocumentActivity46.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
 			this.approveDocumentActivity46.Name = "approveDocumentActivity46";
 			this.databaseActivity5.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring39.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring39.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring39.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring39.Name = "";
 			this.databaseActivity5.ConnectionString = connectionstring39;
@@ -826,7 +826,7 @@ namespace MIBERA
 			this.databaseActivity5.RowsAffected = 0;
 			this.databaseActivity5.SourceTable = null;
 			this.databaseActivity4.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring40.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring40.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring40.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring40.Name = "";
 			this.databaseActivity4.ConnectionString = connectionstring40;
@@ -853,7 +853,7 @@ namespace MIBERA
 			this.databaseActivity4.RowsAffected = 0;
 			this.databaseActivity4.SourceTable = null;
 			this.databaseActivity76.CommandText = "WFL_REQUISITIONS_UPDATE";
-			connectionstring41.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring41.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring41.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring41.Name = "";
 			this.databaseActivity76.ConnectionString = connectionstring41;
@@ -879,7 +879,7 @@ namespace MIBERA
 			this.databaseActivity76.RowsAffected = 0;
 			this.databaseActivity76.SourceTable = null;
 			this.databaseActivity75.CommandText = "WFL_REQUISITIONS_RESET";
-			connectionstring42.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True;User ID=erp;Password=YOUR_PASSWORD";
+			connectionstring42.ConnectionStringText = "Data Source=erpdb.example;Persist Security Info=True";
 			connectionstring42.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
 			connectionstring42.Name = "";
 			this.databaseActivity75.ConnectionString = connectionstring42;

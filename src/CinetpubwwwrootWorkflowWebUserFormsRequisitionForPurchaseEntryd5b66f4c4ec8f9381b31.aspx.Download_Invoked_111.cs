@@ -199,7 +199,7 @@ namespace MIBERA
             this.eventDrivenActivity11.Activities.Add(this.databaseActivity7);
             this.eventDrivenActivity11.Name = "eventDrivenActivity11";
             this.databaseActivity11.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring.Name = "";
             this.databaseActivity11.ConnectionString = connectionstring;
@@ -226,7 +226,7 @@ namespace MIBERA
             this.databaseActivity11.RowsAffected = 0;
             this.databaseActivity11.SourceTable = null;
             this.databaseActivity8.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring1.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity8.ConnectionString = connectionstring1;
@@ -253,7 +253,7 @@ namespace MIBERA
             this.databaseActivity8.RowsAffected = 0;
             this.databaseActivity8.SourceTable = null;
             this.databaseActivity9.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring2.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity9.ConnectionString = connectionstring2;
@@ -277,7 +277,7 @@ namespace MIBERA
             this.databaseActivity9.RowsAffected = 0;
             this.databaseActivity9.SourceTable = null;
             this.databaseActivity6.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring3.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity6.ConnectionString = connectionstring3;
@@ -303,7 +303,7 @@ namespace MIBERA
             this.databaseActivity6.RowsAffected = 0;
             this.databaseActivity6.SourceTable = null;
             this.databaseActivity132.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring4.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity132.ConnectionString = connectionstring4;
@@ -330,7 +330,7 @@ namespace MIBERA
             this.databaseActivity132.RowsAffected = 0;
             this.databaseActivity132.SourceTable = null;
             this.databaseActivity131.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring5.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity131.ConnectionString = connectionstring5;
@@ -364,7 +364,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity41)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity41.Name = "rejectDocumentActivity41";
             this.databaseActivity127.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring6.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring6.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity127.ConnectionString = connectionstring6;
@@ -408,7 +408,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity38)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity38.Name = "rejectDocumentActivity38";
             this.databaseActivity80.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring7.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring7.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity80.ConnectionString = connectionstring7;
@@ -453,7 +453,7 @@ namespace MIBERA
             this.rejectDocumentActivity56.Name = "rejectDocumentActivity56";
             this.rejectDocumentActivity56.Invoked += new System.EventHandler<System.Workflow.Activities.ExternalDataEventArgs>(this.RejectDocument_Invoked);
             this.databaseActivity112.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring8.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring8.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity112.ConnectionString = connectionstring8;
@@ -500,7 +500,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity55)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity55.Name = "rejectDocumentActivity55";
             this.databaseActivity103.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring9.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring9.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity103.ConnectionString = connectionstring9;
@@ -547,7 +547,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity54)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity54.Name = "rejectDocumentActivity54";
             this.databaseActivity99.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring10.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring10.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring10.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring10.Name = "";
             this.databaseActivity99.ConnectionString = connectionstring10;
@@ -594,7 +594,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity34)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity34.Name = "rejectDocumentActivity34";
             this.databaseActivity118.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring11.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring11.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring11.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring11.Name = "";
             this.databaseActivity118.ConnectionString = connectionstring11;
@@ -631,7 +631,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity34)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.approveDocumentActivity34.Name = "approveDocumentActivity34";
             this.databaseActivity79.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring12.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring12.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity79.ConnectionString = connectionstring12;
@@ -658,7 +658,7 @@ namespace MIBERA
             this.databaseActivity79.RowsAffected = 0;
             this.databaseActivity79.SourceTable = null;
             this.databaseActivity78.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring13.ConnectionStringText = "Data Source=db.example;Persist Security Info=True;User ID=<user>;Password=<password>";
+            connectionstring13.ConnectionStringText = "Data Source=db.example;Persist Security Info=True";
             connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity78.ConnectionString = connectionstring13;
@@ -692,7 +692,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity53)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity53.Name = "rejectDocumentActivity53";
             this.databaseActivity96.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring14.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring14.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity96.ConnectionString = connectionstring14;
@@ -739,7 +739,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity52)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity52.Name = "rejectDocumentActivity52";
             this.databaseActivity92.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring15.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring15.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity92.ConnectionString = connectionstring15;
@@ -786,7 +786,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity50)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity50.Name = "rejectDocumentActivity50";
             this.databaseActivity60.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring16.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring16.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity60.ConnectionString = connectionstring16;
@@ -833,7 +833,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity25)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity25.Name = "rejectDocumentActivity25";
             this.databaseActivity51.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring17.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True;USER ID=<user>;PASSWORD=<password>";
+            connectionstring17.ConnectionStringText = "DATA SOURCE=db.example;PERSIST SECURITY INFO=True";
             connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity51.ConnectionString = connectionstring17;

@@ -159,7 +159,7 @@ namespace MIBERA
             System.Workflow.Activities.Rules.RuleConditionReference ruleconditionreference8 = new System.Workflow.Activities.Rules.RuleConditionReference();
             System.Workflow.Activities.Rules.RuleConditionReference ruleconditionreference9 = new System.Workflow.Activities.Rules.RuleConditionReference();
             System.Workflow.Activities.Rules.RuleConditionReference ruleconditionreference10 = new System.Workflow.Activities.Rules.RuleConditionReference();
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity107.ConnectionString = connectionstring1;
@@ -186,7 +186,7 @@ namespace MIBERA
             this.databaseActivity107.RowsAffected = 0;
             this.databaseActivity107.SourceTable = null;
             this.databaseActivity105.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity105.ConnectionString = connectionstring2;
@@ -213,7 +213,7 @@ namespace MIBERA
             this.databaseActivity105.RowsAffected = 0;
             this.databaseActivity105.SourceTable = null;
             this.databaseActivity104.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity104.ConnectionString = connectionstring3;
@@ -240,7 +240,7 @@ namespace MIBERA
             this.databaseActivity104.RowsAffected = 0;
             this.databaseActivity104.SourceTable = null;
             this.databaseActivity58.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity58.ConnectionString = connectionstring4;
@@ -267,7 +267,7 @@ namespace MIBERA
             this.databaseActivity58.RowsAffected = 0;
             this.databaseActivity58.SourceTable = null;
             this.databaseActivity57.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity57.ConnectionString = connectionstring5;
@@ -294,7 +294,7 @@ namespace MIBERA
             this.databaseActivity57.RowsAffected = 0;
             this.databaseActivity57.SourceTable = null;
             this.databaseActivity87.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity87.ConnectionString = connectionstring6;
@@ -321,7 +321,7 @@ namespace MIBERA
             this.databaseActivity87.RowsAffected = 0;
             this.databaseActivity87.SourceTable = null;
             this.databaseActivity86.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity86.ConnectionString = connectionstring7;
@@ -348,7 +348,7 @@ namespace MIBERA
             this.databaseActivity86.RowsAffected = 0;
             this.databaseActivity86.SourceTable = null;
             this.databaseActivity84.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity84.ConnectionString = connectionstring8;
@@ -375,7 +375,7 @@ namespace MIBERA
             this.databaseActivity84.RowsAffected = 0;
             this.databaseActivity84.SourceTable = null;
             this.databaseActivity82.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity82.ConnectionString = connectionstring9;
@@ -404,7 +404,7 @@ namespace MIBERA
             this.terminateActivity18.Name = "terminateActivity18";
             this.initiatorActivity24.Name = "initiatorActivity24";
             this.databaseActivity31.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring10.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring10.Name = "";
             this.databaseActivity31.ConnectionString = connectionstring10;
@@ -431,7 +431,7 @@ namespace MIBERA
             this.databaseActivity31.RowsAffected = 0;
             this.databaseActivity31.SourceTable = null;
             this.databaseActivity30.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring11.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring11.Name = "";
             this.databaseActivity30.ConnectionString = connectionstring11;
@@ -458,7 +458,7 @@ namespace MIBERA
             this.databaseActivity30.RowsAffected = 0;
             this.databaseActivity30.SourceTable = null;
             this.databaseActivity95.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity95.ConnectionString = connectionstring12;
@@ -485,7 +485,7 @@ namespace MIBERA
             this.databaseActivity95.RowsAffected = 0;
             this.databaseActivity95.SourceTable = null;
             this.databaseActivity94.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity94.ConnectionString = connectionstring13;
@@ -512,7 +512,7 @@ namespace MIBERA
             this.databaseActivity94.RowsAffected = 0;
             this.databaseActivity94.SourceTable = null;
             this.databaseActivity25.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity25.ConnectionString = connectionstring14;
@@ -539,7 +539,7 @@ namespace MIBERA
             this.databaseActivity25.RowsAffected = 0;
             this.databaseActivity25.SourceTable = null;
             this.databaseActivity13.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity13.ConnectionString = connectionstring15;
@@ -587,7 +587,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity9)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity9.Name = "rejectDocumentActivity9";
             this.databaseActivity91.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity91.ConnectionString = connectionstring16;
@@ -625,7 +625,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity19)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity19.Name = "rejectDocumentActivity19";
             this.databaseActivity46.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity46.ConnectionString = connectionstring17;
@@ -657,7 +657,7 @@ namespace MIBERA
             this.databaseActivity46.RowsAffected = 0;
             this.databaseActivity46.SourceTable = null;
             this.databaseActivity101.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring18.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring18.Name = "";
             this.databaseActivity101.ConnectionString = connectionstring18;
@@ -710,7 +710,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity28)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity28.Name = "rejectDocumentActivity28";
             this.databaseActivity12.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring19.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring19.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring19.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring19.Name = "";
             this.databaseActivity12.ConnectionString = connectionstring19;
@@ -748,7 +748,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity7)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity7.Name = "rejectDocumentActivity7";
             this.databaseActivity7.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring20.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring20.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring20.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring20.Name = "";
             this.databaseActivity7.ConnectionString = connectionstring20;

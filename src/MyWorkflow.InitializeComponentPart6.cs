@@ -91,7 +91,7 @@ namespace MIBERA
             this.databaseActivity75.RowsAffected = 0;
             this.databaseActivity75.SourceTable = null;
             this.databaseActivity17.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity17.ConnectionString = connectionstring1;
@@ -118,7 +118,7 @@ namespace MIBERA
             this.databaseActivity17.RowsAffected = 0;
             this.databaseActivity17.SourceTable = null;
             this.databaseActivity16.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity16.ConnectionString = connectionstring2;
@@ -152,7 +152,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity1)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity1.Name = "rejectDocumentActivity1";
             this.databaseActivity3.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity3.ConnectionString = connectionstring3;
@@ -222,7 +222,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity18)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity18.Name = "rejectDocumentActivity18";
             this.databaseActivity42.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity42.ConnectionString = connectionstring4;
@@ -512,7 +512,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity5)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity5.Name = "rejectDocumentActivity5";
             this.databaseActivity74.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity74.ConnectionString = connectionstring5;
@@ -544,7 +544,7 @@ namespace MIBERA
             this.databaseActivity74.RowsAffected = 0;
             this.databaseActivity74.SourceTable = null;
             this.databaseActivity50.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity50.ConnectionString = connectionstring6;

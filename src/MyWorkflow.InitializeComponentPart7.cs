@@ -159,7 +159,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity4)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity4.Name = "rejectDocumentActivity4";
             this.databaseActivity134.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity134.ConnectionString = connectionstring1;
@@ -191,7 +191,7 @@ namespace MIBERA
             this.databaseActivity134.RowsAffected = 0;
             this.databaseActivity134.SourceTable = null;
             this.databaseActivity109.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity109.ConnectionString = connectionstring2;
@@ -235,7 +235,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity42)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity42.Name = "rejectDocumentActivity42";
             this.databaseActivity130.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity130.ConnectionString = connectionstring3;
@@ -267,7 +267,7 @@ namespace MIBERA
             this.databaseActivity130.RowsAffected = 0;
             this.databaseActivity130.SourceTable = null;
             this.databaseActivity129.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity129.ConnectionString = connectionstring4;
@@ -304,7 +304,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity43)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity43.Name = "rejectDocumentActivity43";
             this.databaseActivity133.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity133.ConnectionString = connectionstring5;
@@ -352,7 +352,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity44)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity44.Name = "rejectDocumentActivity44";
             this.databaseActivity2.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity2.ConnectionString = connectionstring6;
@@ -411,7 +411,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity27)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity27.Name = "rejectDocumentActivity27";
             this.databaseActivity49.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity49.ConnectionString = connectionstring7;
@@ -471,7 +471,7 @@ namespace MIBERA
             this.approveDocumentActivity36.Name = "approveDocumentActivity36";
             this.terminateActivity43.Name = "terminateActivity43";
             this.databaseActivity122.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity122.ConnectionString = connectionstring8;
@@ -503,7 +503,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity35)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity35.Name = "rejectDocumentActivity35";
             this.databaseActivity121.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity121.ConnectionString = connectionstring9;
@@ -566,7 +566,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity23)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity23.Name = "rejectDocumentActivity23";
             this.databaseActivity48.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring10.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring10.Name = "";
             this.databaseActivity48.ConnectionString = connectionstring10;
@@ -605,7 +605,7 @@ namespace MIBERA
             this.terminateActivity35.Name = "terminateActivity35";
             this.initiatorActivity20.Name = "initiatorActivity20";
             this.databaseActivity54.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring11.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring11.Name = "";
             this.databaseActivity54.ConnectionString = connectionstring11;
@@ -636,7 +636,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity26)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity26.Name = "rejectDocumentActivity26";
             this.databaseActivity77.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity77.ConnectionString = connectionstring12;
@@ -683,7 +683,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity30)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity30.Name = "rejectDocumentActivity30";
             this.databaseActivity61.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity61.ConnectionString = connectionstring13;
@@ -746,7 +746,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity22)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity22.Name = "rejectDocumentActivity22";
             this.databaseActivity28.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity28.ConnectionString = connectionstring14;
@@ -792,7 +792,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity16)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity16.Name = "rejectDocumentActivity16";
             this.databaseActivity90.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity90.ConnectionString = connectionstring15;
@@ -838,7 +838,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity15)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity15.Name = "rejectDocumentActivity15";
             this.databaseActivity89.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity89.ConnectionString = connectionstring16;
@@ -882,7 +882,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity17)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity17.Name = "rejectDocumentActivity17";
             this.databaseActivity88.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity88.ConnectionString = connectionstring17;

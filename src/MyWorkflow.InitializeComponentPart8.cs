@@ -100,7 +100,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity13)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity13.Name = "rejectDocumentActivity13";
             this.databaseActivity27.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity27.ConnectionString = connectionstring1;
@@ -146,7 +146,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity12)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity12.Name = "rejectDocumentActivity12";
             this.databaseActivity98.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity98.ConnectionString = connectionstring2;
@@ -192,7 +192,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity11)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity11.Name = "rejectDocumentActivity11";
             this.databaseActivity97.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity97.ConnectionString = connectionstring3;
@@ -259,7 +259,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity3)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity3.Name = "rejectDocumentActivity3";
             this.databaseActivity100.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity100.ConnectionString = connectionstring4;
@@ -301,7 +301,7 @@ namespace MIBERA
             this.ifElseActivity25.Activities.Add(this.ifElseBranchActivity53);
             this.ifElseActivity25.Name = "ifElseActivity25";
             this.databaseActivity81.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity81.ConnectionString = connectionstring5;
@@ -332,7 +332,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity29)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity29.Name = "rejectDocumentActivity29";
             this.databaseActivity73.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity73.ConnectionString = connectionstring6;
@@ -375,7 +375,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity8)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity8.Name = "rejectDocumentActivity8";
             this.databaseActivity22.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity22.ConnectionString = connectionstring7;
@@ -424,7 +424,7 @@ namespace MIBERA
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity6)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity6.Name = "rejectDocumentActivity6";
             this.databaseActivity106.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity106.ConnectionString = connectionstring8;
@@ -456,7 +456,7 @@ namespace MIBERA
             this.databaseActivity106.RowsAffected = 0;
             this.databaseActivity106.SourceTable = null;
             this.databaseActivity15.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity15.ConnectionString = connectionstring9;

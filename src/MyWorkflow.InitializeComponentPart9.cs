@@ -235,7 +235,7 @@ namespace MIBERA
             this.ifElseBranchActivity1.Condition = ruleconditionreference3;
             this.ifElseBranchActivity1.Name = "ifElseBranchActivity1";
             this.databaseActivity14.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity14.ConnectionString = connectionstring1;
@@ -275,7 +275,7 @@ namespace MIBERA
             this.positionActivity1.Name = "positionActivity1";
             this.positionActivity1.PositionName = "procurment head";
             this.databaseActivity128.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity128.ConnectionString = connectionstring2;
@@ -318,7 +318,7 @@ namespace MIBERA
             this.ifElseActivity35.Activities.Add(this.ifElseBranchActivity76);
             this.ifElseActivity35.Name = "ifElseActivity35";
             this.databaseActivity126.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity126.ConnectionString = connectionstring3;
@@ -350,7 +350,7 @@ namespace MIBERA
             this.databaseActivity126.RowsAffected = 0;
             this.databaseActivity126.SourceTable = null;
             this.databaseActivity125.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity125.ConnectionString = connectionstring4;
@@ -389,7 +389,7 @@ namespace MIBERA
             this.ifElseActivity12.Activities.Add(this.ifElseBranchActivity50);
             this.ifElseActivity12.Name = "ifElseActivity12";
             this.databaseActivity56.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity56.ConnectionString = connectionstring5;
@@ -421,7 +421,7 @@ namespace MIBERA
             this.databaseActivity56.RowsAffected = 0;
             this.databaseActivity56.SourceTable = null;
             this.databaseActivity52.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity52.ConnectionString = connectionstring6;
@@ -470,7 +470,7 @@ namespace MIBERA
             this.ifElseActivity30.Activities.Add(this.ifElseBranchActivity68);
             this.ifElseActivity30.Name = "ifElseActivity30";
             this.databaseActivity111.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity111.ConnectionString = connectionstring7;
@@ -502,7 +502,7 @@ namespace MIBERA
             this.databaseActivity111.RowsAffected = 0;
             this.databaseActivity111.SourceTable = null;
             this.databaseActivity110.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring8.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring8.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring8.Name = "";
             this.databaseActivity110.ConnectionString = connectionstring8;
@@ -546,7 +546,7 @@ namespace MIBERA
             this.ifElseActivity28.Activities.Add(this.ifElseBranchActivity63);
             this.ifElseActivity28.Name = "ifElseActivity28";
             this.databaseActivity68.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring9.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring9.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring9.Name = "";
             this.databaseActivity68.ConnectionString = connectionstring9;
@@ -578,7 +578,7 @@ namespace MIBERA
             this.databaseActivity68.RowsAffected = 0;
             this.databaseActivity68.SourceTable = null;
             this.databaseActivity64.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring10.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring10.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring10.Name = "";
             this.databaseActivity64.ConnectionString = connectionstring10;
@@ -627,7 +627,7 @@ namespace MIBERA
             this.ifElseActivity24.Activities.Add(this.ifElseBranchActivity54);
             this.ifElseActivity24.Name = "ifElseActivity24";
             this.databaseActivity69.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring11.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring11.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring11.Name = "";
             this.databaseActivity69.ConnectionString = connectionstring11;
@@ -659,7 +659,7 @@ namespace MIBERA
             this.databaseActivity69.RowsAffected = 0;
             this.databaseActivity69.SourceTable = null;
             this.databaseActivity65.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring12.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity65.ConnectionString = connectionstring12;
@@ -703,7 +703,7 @@ namespace MIBERA
             this.ifElseActivity19.Activities.Add(this.ifElseBranchActivity40);
             this.ifElseActivity19.Name = "ifElseActivity19";
             this.databaseActivity70.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring13.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity70.ConnectionString = connectionstring13;
@@ -735,7 +735,7 @@ namespace MIBERA
             this.databaseActivity70.RowsAffected = 0;
             this.databaseActivity70.SourceTable = null;
             this.databaseActivity66.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring14.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity66.ConnectionString = connectionstring14;
@@ -771,7 +771,7 @@ namespace MIBERA
             this.managerActivity9.ManagerUserName = "salem";
             this.managerActivity9.Name = "managerActivity9";
             this.databaseActivity63.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity63.ConnectionString = connectionstring15;
@@ -803,7 +803,7 @@ namespace MIBERA
             this.databaseActivity63.RowsAffected = 0;
             this.databaseActivity63.SourceTable = null;
             this.databaseActivity62.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring16.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity62.ConnectionString = connectionstring16;
@@ -855,7 +855,7 @@ namespace MIBERA
             this.WebService.ParameterBindings.Add(workflowparameterbinding80);
             this.WebService.Url = "http://erpws.example/RequisitionService.asmx";
             this.databaseActivity71.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity71.ConnectionString = connectionstring17;
@@ -887,7 +887,7 @@ namespace MIBERA
             this.databaseActivity71.RowsAffected = 0;
             this.databaseActivity71.SourceTable = null;
             this.databaseActivity67.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring18.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring18.Name = "";
             this.databaseActivity67.ConnectionString = connectionstring18;

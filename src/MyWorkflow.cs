@@ -187,7 +187,7 @@ namespace MIBERA {
             this.databaseActivity45.RowsAffected = 0;
             this.databaseActivity45.SourceTable = null;
             this.databaseActivity44.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring1.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring1.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring1.Name = "";
             this.databaseActivity44.ConnectionString = connectionstring1;
@@ -214,7 +214,7 @@ namespace MIBERA {
             this.databaseActivity44.RowsAffected = 0;
             this.databaseActivity44.SourceTable = null;
             this.databaseActivity32.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring2.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring2.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring2.Name = "";
             this.databaseActivity32.ConnectionString = connectionstring2;
@@ -241,7 +241,7 @@ namespace MIBERA {
             this.databaseActivity32.RowsAffected = 0;
             this.databaseActivity32.SourceTable = null;
             this.databaseActivity29.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring3.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring3.Name = "";
             this.databaseActivity29.ConnectionString = connectionstring3;
@@ -268,7 +268,7 @@ namespace MIBERA {
             this.databaseActivity29.RowsAffected = 0;
             this.databaseActivity29.SourceTable = null;
             this.databaseActivity23.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring4.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring4.Name = "";
             this.databaseActivity23.ConnectionString = connectionstring4;
@@ -295,7 +295,7 @@ namespace MIBERA {
             this.databaseActivity23.RowsAffected = 0;
             this.databaseActivity23.SourceTable = null;
             this.databaseActivity21.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring5.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring5.Name = "";
             this.databaseActivity21.ConnectionString = connectionstring5;
@@ -356,7 +356,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity20)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity20)).Name = "rejectDocumentActivity20";
             this.databaseActivity24.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring12.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=<password>";
+            connectionstring12.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True";
             connectionstring12.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring12.Name = "";
             this.databaseActivity24.ConnectionString = connectionstring12;
@@ -399,7 +399,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity2)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity2)).Name = "rejectDocumentActivity2";
             this.databaseActivity1.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring6.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring6.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring6.Name = "";
             this.databaseActivity1.ConnectionString = connectionstring6;
@@ -440,7 +440,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity21)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity21)).Name = "rejectDocumentActivity21";
             this.databaseActivity102.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring13.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=<password>";
+            connectionstring13.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True";
             connectionstring13.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring13.Name = "";
             this.databaseActivity102.ConnectionString = connectionstring13;
@@ -472,7 +472,7 @@ namespace MIBERA {
             this.databaseActivity102.RowsAffected = 0;
             this.databaseActivity102.SourceTable = null;
             this.databaseActivity43.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring7.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring7.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring7.Name = "";
             this.databaseActivity43.ConnectionString = connectionstring7;
@@ -514,7 +514,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity45)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity45)).Name = "rejectDocumentActivity45";
             this.databaseActivity20.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring14.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=<password>";
+            connectionstring14.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True";
             connectionstring14.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring14.Name = "";
             this.databaseActivity20.ConnectionString = connectionstring14;
@@ -557,7 +557,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity40)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity40)).Name = "rejectDocumentActivity40";
             this.databaseActivity19.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring15.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring15.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring15.Name = "";
             this.databaseActivity19.ConnectionString = connectionstring15;
@@ -598,7 +598,7 @@ namespace MIBERA {
             ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity32)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             ((System.Workflow.ComponentModel.Activity)(this.rejectDocumentActivity32)).Name = "rejectDocumentActivity32";
             this.databaseActivity18.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
-            connectionstring16.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True;USER ID=erp;PASSWORD=<password>";
+            connectionstring16.ConnectionStringText = "DATA SOURCE=dbserver.example;PERSIST SECURITY INFO=True";
             connectionstring16.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring16.Name = "";
             this.databaseActivity18.ConnectionString = connectionstring16;
@@ -680,7 +680,7 @@ namespace MIBERA {
             this.eventDrivenActivity63.Activities.Add(this.databaseActivity18);
             this.eventDrivenActivity63.Name = "eventDrivenActivity63";
             this.databaseActivity137.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring17.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring17.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring17.Name = "";
             this.databaseActivity137.ConnectionString = connectionstring17;
@@ -707,7 +707,7 @@ namespace MIBERA {
             this.databaseActivity137.RowsAffected = 0;
             this.databaseActivity137.SourceTable = null;
             this.databaseActivity136.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring18.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring18.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring18.Name = "";
             this.databaseActivity136.ConnectionString = connectionstring18;
@@ -734,7 +734,7 @@ namespace MIBERA {
             this.databaseActivity136.RowsAffected = 0;
             this.databaseActivity136.SourceTable = null;
             this.databaseActivity135.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring19.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring19.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring19.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring19.Name = "";
             this.databaseActivity135.ConnectionString = connectionstring19;
@@ -761,7 +761,7 @@ namespace MIBERA {
             this.databaseActivity135.RowsAffected = 0;
             this.databaseActivity135.SourceTable = null;
             this.databaseActivity124.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring20.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring20.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring20.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring20.Name = "";
             this.databaseActivity124.ConnectionString = connectionstring20;
@@ -788,7 +788,7 @@ namespace MIBERA {
             this.databaseActivity124.RowsAffected = 0;
             this.databaseActivity124.SourceTable = null;
             this.databaseActivity120.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring21.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring21.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring21.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring21.Name = "";
             this.databaseActivity120.ConnectionString = connectionstring21;
@@ -815,7 +815,7 @@ namespace MIBERA {
             this.databaseActivity120.RowsAffected = 0;
             this.databaseActivity120.SourceTable = null;
             this.databaseActivity119.CommandText = "WFL_REQUISITIONS_RESET";
-            connectionstring22.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring22.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring22.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring22.Name = "";
             this.databaseActivity119.ConnectionString = connectionstring22;
@@ -842,7 +842,7 @@ namespace MIBERA {
             this.databaseActivity119.RowsAffected = 0;
             this.databaseActivity119.SourceTable = null;
             this.databaseActivity108.CommandText = "WFL_REQUISITIONS_UPDATE";
-            connectionstring23.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True;User ID=erp;Password=<password>";
+            connectionstring23.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
             connectionstring23.DatasourceType = MIBERA.Workflow.Data.DataSourceType.MsSql;
             connectionstring23.Name = "";
             this.databaseActivity108.ConnectionString = connectionstring23;

@@ -10,6 +10,7 @@ namespace MIBERA.Tests
     using System.Workflow.Runtime;
     using MIBERA.Example;
     using MIBERA.Stubs;
+    using MIBERA.Workflow.Activities;
     using MySqlConnector;
     using Xunit;
 
@@ -36,6 +37,10 @@ namespace MIBERA.Tests
                 if (activity is ListenActivity)
                 {
                     Assert.Equal(2, ((ListenActivity)activity).Activities.OfType<EventDrivenActivity>().Count());
+                }
+                if (activity is DatabaseActivity)
+                {
+                    Assert.DoesNotContain("password", ((DatabaseActivity)activity).ConnectionString.ConnectionStringText, StringComparison.OrdinalIgnoreCase);
                 }
                 if (activity is CompositeActivity)
                 {
