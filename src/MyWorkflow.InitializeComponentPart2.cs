@@ -171,7 +171,7 @@ namespace MIBERA {
             activitybind1.Name = "MyWorkflow";
             activitybind1.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding1.ParameterName = "P_ID";
-            workflowparameterbinding1.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind1)));
+            workflowparameterbinding1.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind1);
             workflowparameterbinding2.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding2.Value = "4";
             workflowparameterbinding3.ParameterName = "P_NOTE";
@@ -179,7 +179,7 @@ namespace MIBERA {
             activitybind2.Name = "employeeActivity21";
             activitybind2.Path = "UserName";
             workflowparameterbinding4.ParameterName = "P_USERNAME";
-            workflowparameterbinding4.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind2)));
+            workflowparameterbinding4.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind2);
             this.databaseActivity45.ParameterBindings.Add(workflowparameterbinding1);
             this.databaseActivity45.ParameterBindings.Add(workflowparameterbinding2);
             this.databaseActivity45.ParameterBindings.Add(workflowparameterbinding3);
@@ -198,7 +198,7 @@ namespace MIBERA {
             activitybind3.Name = "MyWorkflow";
             activitybind3.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding5.ParameterName = "P_ID";
-            workflowparameterbinding5.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind3)));
+            workflowparameterbinding5.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind3);
             workflowparameterbinding6.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding6.Value = "0";
             workflowparameterbinding7.ParameterName = "P_NOTE";
@@ -206,7 +206,7 @@ namespace MIBERA {
             activitybind4.Name = "managerActivity2";
             activitybind4.Path = "ManagerUserName";
             workflowparameterbinding8.ParameterName = "P_USERNAME";
-            workflowparameterbinding8.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind4)));
+            workflowparameterbinding8.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind4);
             this.databaseActivity44.ParameterBindings.Add(workflowparameterbinding5);
             this.databaseActivity44.ParameterBindings.Add(workflowparameterbinding6);
             this.databaseActivity44.ParameterBindings.Add(workflowparameterbinding7);
@@ -225,7 +225,7 @@ namespace MIBERA {
             activitybind5.Name = "MyWorkflow";
             activitybind5.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding9.ParameterName = "P_ID";
-            workflowparameterbinding9.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind5)));
+            workflowparameterbinding9.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind5);
             workflowparameterbinding10.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding10.Value = "4";
             workflowparameterbinding11.ParameterName = "P_NOTE";
@@ -233,7 +233,7 @@ namespace MIBERA {
             activitybind6.Name = "managerActivity2";
             activitybind6.Path = "ManagerUserName";
             workflowparameterbinding12.ParameterName = "P_USERNAME";
-            workflowparameterbinding12.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind6)));
+            workflowparameterbinding12.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind6);
             this.databaseActivity32.ParameterBindings.Add(workflowparameterbinding9);
             this.databaseActivity32.ParameterBindings.Add(workflowparameterbinding10);
             this.databaseActivity32.ParameterBindings.Add(workflowparameterbinding11);
@@ -252,7 +252,7 @@ namespace MIBERA {
             activitybind7.Name = "MyWorkflow";
             activitybind7.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding13.ParameterName = "P_ID";
-            workflowparameterbinding13.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind7)));
+            workflowparameterbinding13.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind7);
             workflowparameterbinding14.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding14.Value = "0";
             workflowparameterbinding15.ParameterName = "P_NOTE";
@@ -260,7 +260,7 @@ namespace MIBERA {
             activitybind8.Name = "managerActivity2";
             activitybind8.Path = "ManagerUserName";
             workflowparameterbinding16.ParameterName = "P_USERNAME";
-            workflowparameterbinding16.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind8)));
+            workflowparameterbinding16.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind8);
             this.databaseActivity29.ParameterBindings.Add(workflowparameterbinding13);
             this.databaseActivity29.ParameterBindings.Add(workflowparameterbinding14);
             this.databaseActivity29.ParameterBindings.Add(workflowparameterbinding15);
@@ -279,7 +279,7 @@ namespace MIBERA {
             activitybind9.Name = "MyWorkflow";
             activitybind9.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding17.ParameterName = "P_ID";
-            workflowparameterbinding17.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind9)));
+            workflowparameterbinding17.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind9);
             workflowparameterbinding18.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding18.Value = "4";
             workflowparameterbinding19.ParameterName = "P_NOTE";
@@ -287,7 +287,7 @@ namespace MIBERA {
             activitybind10.Name = "employeeActivity21";
             activitybind10.Path = "UserName";
             workflowparameterbinding20.ParameterName = "P_USERNAME";
-            workflowparameterbinding20.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind10)));
+            workflowparameterbinding20.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind10);
             this.databaseActivity23.ParameterBindings.Add(workflowparameterbinding17);
             this.databaseActivity23.ParameterBindings.Add(workflowparameterbinding18);
             this.databaseActivity23.ParameterBindings.Add(workflowparameterbinding19);
@@ -306,7 +306,7 @@ namespace MIBERA {
             activitybind11.Name = "MyWorkflow";
             activitybind11.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding21.ParameterName = "P_ID";
-            workflowparameterbinding21.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind11)));
+            workflowparameterbinding21.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind11);
             workflowparameterbinding22.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding22.Value = "0";
             workflowparameterbinding23.ParameterName = "P_NOTE";
@@ -314,7 +314,7 @@ namespace MIBERA {
             activitybind12.Name = "managerActivity2";
             activitybind12.Path = "ManagerUserName";
             workflowparameterbinding24.ParameterName = "P_USERNAME";
-            workflowparameterbinding24.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind12)));
+            workflowparameterbinding24.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind12);
             this.databaseActivity21.ParameterBindings.Add(workflowparameterbinding21);
             this.databaseActivity21.ParameterBindings.Add(workflowparameterbinding22);
             this.databaseActivity21.ParameterBindings.Add(workflowparameterbinding23);
@@ -372,13 +372,13 @@ namespace MIBERA {
             activitybind13.Name = "MyWorkflow";
             activitybind13.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding28.ParameterName = "P_ID";
-            workflowparameterbinding28.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind13)));
+            workflowparameterbinding28.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind13);
             workflowparameterbinding29.ParameterName = "P_STP_ID";
             workflowparameterbinding29.Value = "6";
             activitybind14.Name = "managerActivity3";
             activitybind14.Path = "ManagerUserName";
             workflowparameterbinding30.ParameterName = "P_USERNAME";
-            workflowparameterbinding30.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind14)));
+            workflowparameterbinding30.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind14);
             this.databaseActivity24.ParameterBindings.Add(workflowparameterbinding25);
             this.databaseActivity24.ParameterBindings.Add(workflowparameterbinding26);
             this.databaseActivity24.ParameterBindings.Add(workflowparameterbinding27);
@@ -409,7 +409,7 @@ namespace MIBERA {
             activitybind15.Name = "MyWorkflow";
             activitybind15.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding31.ParameterName = "P_ID";
-            workflowparameterbinding31.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind15)));
+            workflowparameterbinding31.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind15);
             workflowparameterbinding32.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding32.Value = "1";
             workflowparameterbinding33.ParameterName = "P_NOTE";
@@ -417,7 +417,7 @@ namespace MIBERA {
             activitybind16.Name = "employeeActivity8";
             activitybind16.Path = "UserName";
             workflowparameterbinding34.ParameterName = "P_USERNAME";
-            workflowparameterbinding34.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind16)));
+            workflowparameterbinding34.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind16);
             this.databaseActivity1.ParameterBindings.Add(workflowparameterbinding31);
             this.databaseActivity1.ParameterBindings.Add(workflowparameterbinding32);
             this.databaseActivity1.ParameterBindings.Add(workflowparameterbinding33);
@@ -456,13 +456,13 @@ namespace MIBERA {
             activitybind17.Name = "MyWorkflow";
             activitybind17.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding38.ParameterName = "P_ID";
-            workflowparameterbinding38.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind17)));
+            workflowparameterbinding38.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind17);
             workflowparameterbinding39.ParameterName = "P_STP_ID";
             workflowparameterbinding39.Value = "6";
             activitybind18.Name = "employeeActivity21";
             activitybind18.Path = "UserName";
             workflowparameterbinding40.ParameterName = "P_USERNAME";
-            workflowparameterbinding40.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind18)));
+            workflowparameterbinding40.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind18);
             this.databaseActivity102.ParameterBindings.Add(workflowparameterbinding35);
             this.databaseActivity102.ParameterBindings.Add(workflowparameterbinding36);
             this.databaseActivity102.ParameterBindings.Add(workflowparameterbinding37);
@@ -483,7 +483,7 @@ namespace MIBERA {
             activitybind19.Name = "MyWorkflow";
             activitybind19.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding41.ParameterName = "P_ID";
-            workflowparameterbinding41.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind19)));
+            workflowparameterbinding41.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind19);
             workflowparameterbinding42.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding42.Value = "1";
             workflowparameterbinding43.ParameterName = "P_NOTE";
@@ -491,7 +491,7 @@ namespace MIBERA {
             activitybind20.Name = "employeeActivity21";
             activitybind20.Path = "UserName";
             workflowparameterbinding44.ParameterName = "P_USERNAME";
-            workflowparameterbinding44.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind20)));
+            workflowparameterbinding44.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind20);
             this.databaseActivity43.ParameterBindings.Add(workflowparameterbinding41);
             this.databaseActivity43.ParameterBindings.Add(workflowparameterbinding42);
             this.databaseActivity43.ParameterBindings.Add(workflowparameterbinding43);
@@ -530,13 +530,13 @@ namespace MIBERA {
             activitybind21.Name = "MyWorkflow";
             activitybind21.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding48.ParameterName = "P_ID";
-            workflowparameterbinding48.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind21)));
+            workflowparameterbinding48.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind21);
             workflowparameterbinding49.ParameterName = "P_STP_ID";
             workflowparameterbinding49.Value = "6";
             activitybind22.Name = "managerActivity1";
             activitybind22.Path = "ManagerUserName";
             workflowparameterbinding50.ParameterName = "P_USERNAME";
-            workflowparameterbinding50.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind22)));
+            workflowparameterbinding50.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind22);
             this.databaseActivity20.ParameterBindings.Add(workflowparameterbinding45);
             this.databaseActivity20.ParameterBindings.Add(workflowparameterbinding46);
             this.databaseActivity20.ParameterBindings.Add(workflowparameterbinding47);
@@ -567,7 +567,7 @@ namespace MIBERA {
             activitybind23.Name = "MyWorkflow";
             activitybind23.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding51.ParameterName = "P_ID";
-            workflowparameterbinding51.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind23)));
+            workflowparameterbinding51.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind23);
             workflowparameterbinding52.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding52.Value = "1";
             workflowparameterbinding53.ParameterName = "P_NOTE";
@@ -575,7 +575,7 @@ namespace MIBERA {
             activitybind24.Name = "employeeActivity35";
             activitybind24.Path = "UserName";
             workflowparameterbinding54.ParameterName = "P_USERNAME";
-            workflowparameterbinding54.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind24)));
+            workflowparameterbinding54.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind24);
             this.databaseActivity19.ParameterBindings.Add(workflowparameterbinding51);
             this.databaseActivity19.ParameterBindings.Add(workflowparameterbinding52);
             this.databaseActivity19.ParameterBindings.Add(workflowparameterbinding53);
@@ -614,13 +614,13 @@ namespace MIBERA {
             activitybind25.Name = "MyWorkflow";
             activitybind25.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding58.ParameterName = "P_ID";
-            workflowparameterbinding58.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind25)));
+            workflowparameterbinding58.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind25);
             workflowparameterbinding59.ParameterName = "P_STP_ID";
             workflowparameterbinding59.Value = "6";
             activitybind26.Name = "employeeActivity23";
             activitybind26.Path = "UserName";
             workflowparameterbinding60.ParameterName = "P_USERNAME";
-            workflowparameterbinding60.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind26)));
+            workflowparameterbinding60.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind26);
             this.databaseActivity18.ParameterBindings.Add(workflowparameterbinding55);
             this.databaseActivity18.ParameterBindings.Add(workflowparameterbinding56);
             this.databaseActivity18.ParameterBindings.Add(workflowparameterbinding57);
@@ -691,7 +691,7 @@ namespace MIBERA {
             activitybind27.Name = "MyWorkflow";
             activitybind27.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding61.ParameterName = "P_ID";
-            workflowparameterbinding61.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind27)));
+            workflowparameterbinding61.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind27);
             workflowparameterbinding62.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding62.Value = "4";
             workflowparameterbinding63.ParameterName = "P_NOTE";
@@ -699,7 +699,7 @@ namespace MIBERA {
             activitybind28.Name = "managerActivity2";
             activitybind28.Path = "ManagerUserName";
             workflowparameterbinding64.ParameterName = "P_USERNAME";
-            workflowparameterbinding64.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind28)));
+            workflowparameterbinding64.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind28);
             this.databaseActivity137.ParameterBindings.Add(workflowparameterbinding61);
             this.databaseActivity137.ParameterBindings.Add(workflowparameterbinding62);
             this.databaseActivity137.ParameterBindings.Add(workflowparameterbinding63);
@@ -718,7 +718,7 @@ namespace MIBERA {
             activitybind29.Name = "MyWorkflow";
             activitybind29.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding65.ParameterName = "P_ID";
-            workflowparameterbinding65.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind29)));
+            workflowparameterbinding65.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind29);
             workflowparameterbinding66.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding66.Value = "0";
             workflowparameterbinding67.ParameterName = "P_NOTE";
@@ -726,7 +726,7 @@ namespace MIBERA {
             activitybind30.Name = "managerActivity2";
             activitybind30.Path = "ManagerUserName";
             workflowparameterbinding68.ParameterName = "P_USERNAME";
-            workflowparameterbinding68.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind30)));
+            workflowparameterbinding68.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind30);
             this.databaseActivity136.ParameterBindings.Add(workflowparameterbinding65);
             this.databaseActivity136.ParameterBindings.Add(workflowparameterbinding66);
             this.databaseActivity136.ParameterBindings.Add(workflowparameterbinding67);
@@ -745,7 +745,7 @@ namespace MIBERA {
             activitybind31.Name = "MyWorkflow";
             activitybind31.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding69.ParameterName = "P_ID";
-            workflowparameterbinding69.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind31)));
+            workflowparameterbinding69.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind31);
             workflowparameterbinding70.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding70.Value = "4";
             workflowparameterbinding71.ParameterName = "P_NOTE";
@@ -753,7 +753,7 @@ namespace MIBERA {
             activitybind32.Name = "managerActivity2";
             activitybind32.Path = "ManagerUserName";
             workflowparameterbinding72.ParameterName = "P_USERNAME";
-            workflowparameterbinding72.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind32)));
+            workflowparameterbinding72.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind32);
             this.databaseActivity135.ParameterBindings.Add(workflowparameterbinding69);
             this.databaseActivity135.ParameterBindings.Add(workflowparameterbinding70);
             this.databaseActivity135.ParameterBindings.Add(workflowparameterbinding71);
@@ -772,7 +772,7 @@ namespace MIBERA {
             activitybind33.Name = "MyWorkflow";
             activitybind33.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding73.ParameterName = "P_ID";
-            workflowparameterbinding73.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind33)));
+            workflowparameterbinding73.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind33);
             workflowparameterbinding74.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding74.Value = "0";
             workflowparameterbinding75.ParameterName = "P_NOTE";
@@ -780,7 +780,7 @@ namespace MIBERA {
             activitybind34.Name = "managerActivity2";
             activitybind34.Path = "ManagerUserName";
             workflowparameterbinding76.ParameterName = "P_USERNAME";
-            workflowparameterbinding76.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind34)));
+            workflowparameterbinding76.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind34);
             this.databaseActivity124.ParameterBindings.Add(workflowparameterbinding73);
             this.databaseActivity124.ParameterBindings.Add(workflowparameterbinding74);
             this.databaseActivity124.ParameterBindings.Add(workflowparameterbinding75);
@@ -799,7 +799,7 @@ namespace MIBERA {
             activitybind35.Name = "MyWorkflow";
             activitybind35.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding77.ParameterName = "P_ID";
-            workflowparameterbinding77.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind35)));
+            workflowparameterbinding77.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind35);
             workflowparameterbinding78.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding78.Value = "4";
             workflowparameterbinding79.ParameterName = "P_NOTE";
@@ -807,7 +807,7 @@ namespace MIBERA {
             activitybind36.Name = "managerActivity2";
             activitybind36.Path = "ManagerUserName";
             workflowparameterbinding80.ParameterName = "P_USERNAME";
-            workflowparameterbinding80.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind36)));
+            workflowparameterbinding80.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind36);
             this.databaseActivity120.ParameterBindings.Add(workflowparameterbinding77);
             this.databaseActivity120.ParameterBindings.Add(workflowparameterbinding78);
             this.databaseActivity120.ParameterBindings.Add(workflowparameterbinding79);
@@ -826,7 +826,7 @@ namespace MIBERA {
             activitybind37.Name = "MyWorkflow";
             activitybind37.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding81.ParameterName = "P_ID";
-            workflowparameterbinding81.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind37)));
+            workflowparameterbinding81.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind37);
             workflowparameterbinding82.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding82.Value = "0";
             workflowparameterbinding83.ParameterName = "P_NOTE";
@@ -834,7 +834,7 @@ namespace MIBERA {
             activitybind38.Name = "managerActivity2";
             activitybind38.Path = "ManagerUserName";
             workflowparameterbinding84.ParameterName = "P_USERNAME";
-            workflowparameterbinding84.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind38)));
+            workflowparameterbinding84.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind38);
             this.databaseActivity119.ParameterBindings.Add(workflowparameterbinding81);
             this.databaseActivity119.ParameterBindings.Add(workflowparameterbinding82);
             this.databaseActivity119.ParameterBindings.Add(workflowparameterbinding83);
@@ -853,7 +853,7 @@ namespace MIBERA {
             activitybind39.Name = "MyWorkflow";
             activitybind39.Path = "ctrlRequisitonNumberTBValue";
             workflowparameterbinding85.ParameterName = "P_ID";
-            workflowparameterbinding85.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind39)));
+            workflowparameterbinding85.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind39);
             workflowparameterbinding86.ParameterName = "P_IS_APPROVED";
             workflowparameterbinding86.Value = "4";
             workflowparameterbinding87.ParameterName = "P_NOTE";
@@ -861,7 +861,7 @@ namespace MIBERA {
             activitybind40.Name = "managerActivity2";
             activitybind40.Path = "ManagerUserName";
             workflowparameterbinding88.ParameterName = "P_USERNAME";
-            workflowparameterbinding88.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, ((System.Workflow.ComponentModel.ActivityBind)(activitybind40)));
+            workflowparameterbinding88.SetBinding(System.Workflow.ComponentModel.WorkflowParameterBinding.ValueProperty, activitybind40);
             this.databaseActivity108.ParameterBindings.Add(workflowparameterbinding85);
             this.databaseActivity108.ParameterBindings.Add(workflowparameterbinding86);
             this.databaseActivity108.ParameterBindings.Add(workflowparameterbinding87);
