@@ -148,8 +148,8 @@ namespace MIBERA
             this.initiatorActivity1.Name = "initiatorActivity1";
             this.rejectDocumentActivity1.ActionTitle = "Reject";
             this.rejectDocumentActivity1.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity1)).EventName = "RaiseRejectDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity1)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.rejectDocumentActivity1.EventName = "RaiseRejectDocumentWorkflowEvent";
+            this.rejectDocumentActivity1.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity1.Name = "rejectDocumentActivity1";
             this.databaseActivity3.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring3.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
@@ -185,8 +185,8 @@ namespace MIBERA
             this.databaseActivity3.SourceTable = null;
             this.approveDocumentActivity1.ActionTitle = "Approve";
             this.approveDocumentActivity1.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity1)).EventName = "RaiseApproveDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity1)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.approveDocumentActivity1.EventName = "RaiseApproveDocumentWorkflowEvent";
+            this.approveDocumentActivity1.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.approveDocumentActivity1.Name = "approveDocumentActivity1";
             this.ifElseActivity22.Activities.Add(this.ifElseBranchActivity45);
             this.ifElseActivity22.Activities.Add(this.ifElseBranchActivity46);
@@ -218,8 +218,8 @@ namespace MIBERA
             this.initiatorActivity10.Name = "initiatorActivity10";
             this.rejectDocumentActivity18.ActionTitle = "Reject";
             this.rejectDocumentActivity18.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity18)).EventName = "RaiseRejectDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity18)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.rejectDocumentActivity18.EventName = "RaiseRejectDocumentWorkflowEvent";
+            this.rejectDocumentActivity18.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity18.Name = "rejectDocumentActivity18";
             this.databaseActivity42.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring4.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
@@ -255,8 +255,8 @@ namespace MIBERA
             this.databaseActivity42.SourceTable = null;
             this.approveDocumentActivity18.ActionTitle = "Approve";
             this.approveDocumentActivity18.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity18)).EventName = "RaiseApproveDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity18)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.approveDocumentActivity18.EventName = "RaiseApproveDocumentWorkflowEvent";
+            this.approveDocumentActivity18.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.approveDocumentActivity18.Name = "approveDocumentActivity18";
             this.ifElseBranchActivity8.Activities.Add(this.databaseActivity11);
             this.ifElseBranchActivity8.Name = "ifElseBranchActivity8";
@@ -508,8 +508,8 @@ namespace MIBERA
             this.ifElseActivity4.Name = "ifElseActivity4";
             this.rejectDocumentActivity5.ActionTitle = "Reject";
             this.rejectDocumentActivity5.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity5)).EventName = "RaiseRejectDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.rejectDocumentActivity5)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.rejectDocumentActivity5.EventName = "RaiseRejectDocumentWorkflowEvent";
+            this.rejectDocumentActivity5.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.rejectDocumentActivity5.Name = "rejectDocumentActivity5";
             this.databaseActivity74.CommandText = "WFL_REQUISITIONS_UPDATE_NEW";
             connectionstring5.ConnectionStringText = "Data Source=dbserver.example;Persist Security Info=True";
@@ -572,8 +572,8 @@ namespace MIBERA
             this.databaseActivity50.SourceTable = null;
             this.approveDocumentActivity5.ActionTitle = "Approve";
             this.approveDocumentActivity5.Document = null;
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity5)).EventName = "RaiseApproveDocumentWorkflowEvent";
-            ((System.Workflow.Activities.HandleExternalEventActivity)(this.approveDocumentActivity5)).InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
+            this.approveDocumentActivity5.EventName = "RaiseApproveDocumentWorkflowEvent";
+            this.approveDocumentActivity5.InterfaceType = typeof(MIBERA.Workflow.DocumentBase.IDocumentService);
             this.approveDocumentActivity5.Name = "approveDocumentActivity5";
             this.terminateActivity4.Name = "terminateActivity4";
             this.managerActivity4.ManagerUserName = "salem";
